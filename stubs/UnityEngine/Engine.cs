@@ -42,7 +42,7 @@ namespace UnityEngine
 
     public static class Engine
     {
-        public const float FrameTime = 1f / 60f;
+        const float FrameTime = 1f / 60f;
         internal static readonly List<MonoBehaviour> components = new List<MonoBehaviour>();
         internal static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         static HashSet<KeyCode> keysPressed = new HashSet<KeyCode>();

@@ -44,7 +44,7 @@ namespace UnityEngine
 
         /// <summary>The text without its rich-text tags, line breaks as spaces, trimmed.</summary>
         internal static string Plain(string text) =>
-            Regex.Replace(text ?? "", "</?(b|i|size|color)(=[^>]*)?>", "").Replace("\n", " ").Trim();
+            Regex.Replace(text ?? "", "</?(b|size|color)(=[^>]*)?>", "").Replace("\n", " ").Trim();
 
         internal static bool Clicked(string kind, string text)
         {
