@@ -20,8 +20,9 @@ namespace UnityEngine
 
         public static bool Toggle(Rect position, bool value, string text)
         {
-            if (Taken(Plain(text))) value = !value;
-            Engine.record.Add((value ? "toggle [x] " : "toggle [ ] ") + Plain(text));
+            string plain = Plain(text);
+            if (Taken(plain)) value = !value;
+            Engine.record.Add((value ? "toggle [x] " : "toggle [ ] ") + plain);
             return value;
         }
 
@@ -48,8 +49,9 @@ namespace UnityEngine
 
         internal static bool Clicked(string kind, string text)
         {
-            Engine.record.Add(kind + Plain(text));
-            return Taken(Plain(text));
+            string plain = Plain(text);
+            Engine.record.Add(kind + plain);
+            return Taken(plain);
         }
 
         /// <summary>True for the N-th button or toggle with the pending click's text.</summary>
