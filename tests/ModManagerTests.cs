@@ -33,7 +33,7 @@ namespace InGameModManager.Tests
             Directory.Delete(_dir, true);
         }
 
-        void AddLiveMod(string file = "LiveMod.dll") => File.Copy(TestAssembly, Path.Combine(Plugins, file));
+        void AddLiveMod() => File.Copy(TestAssembly, Path.Combine(Plugins, "LiveMod.dll"));
 
         /// <summary>
         /// JumpKeyCount comes first and begins with the bind's name; FlyKey holds no key name.
