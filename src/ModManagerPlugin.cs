@@ -324,6 +324,7 @@ namespace InGameModManager
                 ? Directory.GetFiles(_pcbBgDir).Where(f => exts.Contains(Path.GetExtension(f).ToLowerInvariant())).OrderBy(f => f).ToList()
                 : new List<string>();
 
+            if (_texCustomPcb != null) Destroy(_texCustomPcb);
             // The selection is stored by file name. If that file is gone, the default board is
             // used.
             int found = _pcbFiles.FindIndex(f => string.Equals(Path.GetFileName(f), _selectedPcbFile.Value, StringComparison.OrdinalIgnoreCase));
@@ -341,6 +342,7 @@ namespace InGameModManager
             // With no files the current state is left as it is.
             if (_pcbFiles.Count == 0) return;
 
+            if (_texCustomPcb != null) Destroy(_texCustomPcb);
             _currentPcbIdx++;
             if (_currentPcbIdx >= _pcbFiles.Count)
             {
@@ -360,11 +362,11 @@ namespace InGameModManager
                 if (Input.anyKeyDown)
                 {
                     // The first key found down this frame wins. Escape only cancels capture
-                    // without changing the bind. Any other key, the menu key included, becomes the
-                    // new binding.
+                    // without changing the bind. Mouse buttons are skipped, as a click belongs to
+                    // the GUI. Any other key, the menu key included, becomes the new binding.
                     foreach (KeyCode k in Enum.GetValues(typeof(KeyCode)))
                     {
-                        if (k != KeyCode.None && Input.GetKeyDown(k))
+                        if (k != KeyCode.None && (k < KeyCode.Mouse0 || k > KeyCode.Mouse6) && Input.GetKeyDown(k))
                         {
                             if (k != KeyCode.Escape) ApplyKeyBindChange(_listeningBind, k);
                             _listeningBind = null;
@@ -546,8 +548,8 @@ namespace InGameModManager
         private void RefreshModList()
         {
             // Crack progress is carried over by GUID, or by file name when there is none, so a
-            // refresh does not replay the animation.
-            var prev = _mods.ToDictionary(m => m.Guid ?? m.FileName, m => m.CrackAnim);
+            // refresh does not replay the animation. Files sharing a GUID take the first one's.
+            var prev = _mods.GroupBy(m => m.Guid ?? m.FileName).ToDictionary(g => g.Key, g => g.First().CrackAnim);
             _mods.Clear();
             if (!Directory.Exists(Paths.PluginPath)) return;
 

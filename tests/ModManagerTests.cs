@@ -169,6 +169,8 @@ namespace InGameModManager.Tests
             Start();
             Press(KeyCode.F8);
             Assert.Contains("button Жми...", Click("[K]"));
+            Assert.Contains("button [K]", Click("Жми..."));
+            Click("[K]");
             Assert.Contains("button [L]", Press(KeyCode.L));
             Assert.Contains("Hotkey = L", Cfg("test.live"));
             Click("[L]");
@@ -291,6 +293,9 @@ namespace InGameModManager.Tests
             Start();
             Assert.Contains("label Нет модов", Press(KeyCode.F8));
             File.Copy(TestAssembly, Path.Combine(Plugins, "Added.dll"));
+            Assert.Contains("label Offline Mod v2.0.0", Click("Обновить"));
+            File.Copy(TestAssembly, Path.Combine(Directory.CreateDirectory(Path.Combine(Plugins, "Copy")).FullName, "Added.dll"));
+            Click("Обновить");
             Assert.Contains("label Offline Mod v2.0.0", Click("Обновить"));
         }
     }

@@ -116,7 +116,13 @@ namespace UnityEngine
 
     public enum TextureFormat { RGBA32 = 4 }
 
-    public class Texture
+    public class Object
+    {
+        /// <summary>Unity frees the object's native memory; there is none here.</summary>
+        public static void Destroy(Object obj) { }
+    }
+
+    public class Texture : Object
     {
         public int width { get; protected set; }
         public int height { get; protected set; }

@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public class MonoBehaviour
+    public class MonoBehaviour : Object
     {
         internal bool started;
 
@@ -56,7 +56,12 @@ namespace UnityEngine
 
         /// <summary>The key is down in the next frame only.</summary>
         public static void Press(KeyCode key) => keysPressed.Add(key);
-        public static Request Click(string text, int n = 1) => Pending = new Request { Text = text, N = n };
+        /// <summary>A click also holds the left mouse button down in the next frame, as Unity's Input reports it.</summary>
+        public static Request Click(string text, int n = 1)
+        {
+            Press(KeyCode.Mouse0);
+            return Pending = new Request { Text = text, N = n };
+        }
         public static Request Slide(int n, float value) => Pending = new Request { N = n, Value = value };
 
         /// <summary>A fresh engine: no components, no input, time at zero.</summary>
