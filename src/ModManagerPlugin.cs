@@ -653,9 +653,9 @@ namespace InGameModManager
             // Staged opening on one 0..1 value: drip 0–0.34, disc 0.16–0.62, board 0.36–0.76, arm
             // 0.50–0.86, player window 0.64–1.0. Closing plays the same stages in reverse.
             float dripP = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(_openAnim / 0.34f));
-            float armP = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((_openAnim - 0.16f) / 0.46f));
+            float discP = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((_openAnim - 0.16f) / 0.46f));
             float pcbP = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((_openAnim - 0.36f) / 0.40f));
-            float kappaP = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((_openAnim - 0.50f) / 0.36f));
+            float armP = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((_openAnim - 0.50f) / 0.36f));
             float pcbWinP = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01((_openAnim - 0.64f) / 0.36f));
 
             float screenW = Screen.width;
@@ -668,7 +668,7 @@ namespace InGameModManager
             float pcbGlow = passive ? 0.95f + 0.05f * Mathf.Sin(Time.unscaledTime * 3.1f) : 1f;
 
             float discSize = 490f;
-            Vector2 discCenter = new Vector2(screenW - 255f, Mathf.Lerp(-260f, 22f, armP));
+            Vector2 discCenter = new Vector2(screenW - 255f, Mathf.Lerp(-260f, 22f, discP));
 
             float pcbW = 290f;
             float pcbH = 525f;
@@ -707,12 +707,12 @@ namespace InGameModManager
                 }
             }
 
-            if (armP > 0.01f)
+            if (discP > 0.01f)
             {
                 // Each mod takes one 60° segment, so six fit on the disc. Turning by
-                // -_visualWheelPos * 60 brings the selected segment to the bottom. The (1 - armP)
+                // -_visualWheelPos * 60 brings the selected segment to the bottom. The (1 - discP)
                 // * 180 term adds up to half a turn of spin while the disc drops in.
-                float targetAngle = -_visualWheelPos * 60f + (1f - armP) * 180f + discBreath;
+                float targetAngle = -_visualWheelPos * 60f + (1f - discP) * 180f + discBreath;
                 // The matrix is restored after each rotation so later drawing is not turned with
                 // it.
                 Matrix4x4 oldMatrix = GUI.matrix;
@@ -780,15 +780,15 @@ namespace InGameModManager
                 }
                 GUI.matrix = oldMatrix;
 
-                if (kappaP > 0.01f)
+                if (armP > 0.01f)
                 {
                     Matrix4x4 armMatrix = GUI.matrix;
                     float armTexW = 315f, armTexH = 97f;
                     // The arm's pivot slides from off-screen to 52px past the right edge. The
                     // texture hangs left of the pivot, onto the disc.
-                    float armPivotX = Mathf.Lerp(screenW + armTexW + 25f, screenW + 52f, kappaP);
+                    float armPivotX = Mathf.Lerp(screenW + armTexW + 25f, screenW + 52f, armP);
                     Vector2 armPivot = new Vector2(armPivotX, 185f);
-                    GUIUtility.RotateAroundPivot(Mathf.Lerp(-38f, -16f, kappaP) + armVibration, armPivot);
+                    GUIUtility.RotateAroundPivot(Mathf.Lerp(-38f, -16f, armP) + armVibration, armPivot);
                     GUI.color = _colArm;
                     GUI.DrawTexture(new Rect(armPivot.x - armTexW, armPivot.y - armTexH * 0.5f, armTexW, armTexH), _texArm);
                     GUI.color = Color.white;
