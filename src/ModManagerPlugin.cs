@@ -1019,9 +1019,9 @@ namespace InGameModManager
                 {
                     GUILayout.BeginHorizontal();
                     GUILayout.Label($"  <size=10>{b.KeyName}</size>");
-                    bool list = _listeningBind == b;
-                    if (GUILayout.Button(list ? "..." : $"[{b.CurrentValue}]", GUILayout.Width(85f), GUILayout.Height(20f)))
-                        _listeningBind = list ? null : b;
+                    bool isListening = _listeningBind == b;
+                    if (GUILayout.Button(isListening ? "..." : $"[{b.CurrentValue}]", GUILayout.Width(85f), GUILayout.Height(20f)))
+                        _listeningBind = isListening ? null : b;
                     GUILayout.EndHorizontal();
                 }
                 GUILayout.EndVertical();
