@@ -962,9 +962,9 @@ namespace InGameModManager
             float g = GUI.HorizontalSlider(new Rect(slideX + 42f, panelY + 80f, w - 54f, 16f), curC.g, 0f, 1f);
             float b = GUI.HorizontalSlider(new Rect(slideX + 42f, panelY + 102f, w - 54f, 16f), curC.b, 0f, 1f);
 
-            GUI.Label(new Rect(slideX + 10f, panelY + 54f, 30f, 20f), $"<color=#FF6666><b>R:</b></color>");
-            GUI.Label(new Rect(slideX + 10f, panelY + 76f, 30f, 20f), $"<color=#66FF66><b>G:</b></color>");
-            GUI.Label(new Rect(slideX + 10f, panelY + 98f, 30f, 20f), $"<color=#66AAFF><b>B:</b></color>");
+            GUI.Label(new Rect(slideX + 10f, panelY + 54f, 30f, 20f), "<color=#FF6666><b>R:</b></color>");
+            GUI.Label(new Rect(slideX + 10f, panelY + 76f, 30f, 20f), "<color=#66FF66><b>G:</b></color>");
+            GUI.Label(new Rect(slideX + 10f, panelY + 98f, 30f, 20f), "<color=#66AAFF><b>B:</b></color>");
 
             Color nc = new Color(r, g, b, 1f);
             // The sliders return the same values when untouched. The config write and texture
@@ -998,7 +998,7 @@ namespace InGameModManager
             GUI.DrawTexture(new Rect(px, py, w, 26f), _texWhite);
             GUI.color = Color.white;
 
-            GUI.Label(new Rect(px + 10f, py + 4f, 210f, 20f), $"<b>VelviNia (Minimal)</b>");
+            GUI.Label(new Rect(px + 10f, py + 4f, 210f, 20f), "<b>VelviNia (Minimal)</b>");
             if (GUI.Button(new Rect(px + w - 135f, py + 3f, 128f, 20f), T("Максимализм", "Maximalism"), _solidBtnStyle)) _minimalismMode.Value = false;
 
             // The area leaves 32px for the header at the top and room for the bottom button row.
